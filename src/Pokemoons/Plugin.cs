@@ -87,7 +87,7 @@ namespace Pokemoons
 
             // Patches go in last, after config and items are loaded, under the mod GUID as the
             // Harmony id.
-            Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), modGUID);
+            new Harmony(modGUID).PatchAll(Assembly.GetExecutingAssembly());
 
             logger.LogInfo($"Plugin {modGUID} is loaded!");
         }
