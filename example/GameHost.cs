@@ -96,8 +96,8 @@ namespace Pokemoons.Example
         {
             SelectableLevel level = ScriptableObject.CreateInstance<SelectableLevel>();
             level.name = level.PlanetName = moon;
-            level.minScrap = 8;
-            level.maxScrap = 12;
+            level.minScrap = 12;
+            level.maxScrap = 16;
             for (int k = 0; k < 4; k++)
             {
                 level.spawnableScrap.Add(new SpawnableItemWithRarity(scrap[PlainScrap[(index + k * 3) % PlainScrap.Length]], 40 - k * 10));
