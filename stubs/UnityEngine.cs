@@ -22,10 +22,6 @@ namespace UnityEngine
             {
                 gameObject.Remove();
             }
-            else if (obj is Component component)
-            {
-                component.gameObject.components.Remove(component);
-            }
         }
 
         /// <summary>The components of that type on every live, active object.</summary>

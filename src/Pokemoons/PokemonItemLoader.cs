@@ -26,7 +26,7 @@ namespace Pokemoons
         public void LoadPokemon(string name)
         {
             Item item = _bundle.LoadAsset<Item>(ItemFolder + name + ".asset");
-            if (item == null || item.spawnPrefab == null)
+            if (item == null)
             {
                 Plugin.logger.LogWarning($"No item for {name} in the bundle; it is skipped.");
                 return;
