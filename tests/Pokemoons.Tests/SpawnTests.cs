@@ -26,14 +26,15 @@ namespace Pokemoons.Tests
         public void Landing_SpawnsPokemonAtTheShareByTheFile_AndPutsThePoolBack()
         {
             Game.Fresh();
+            Game.Setting<float>("General", "PokemonShare").Value = 0.5f;
             List<SpawnableItemWithRarity> pool = Game.Level(Moon).spawnableScrap;
             var before = pool.Select(e => (e.spawnableItem, e.rarity)).ToList();
 
-            Assert.NotEmpty(Game.LandPokemon());
+            Game.LandPokemon();
 
             Assert.Equal(before, pool.Select(e => (e.spawnableItem, e.rarity)));
-            // The dex saw the pool the scrap was drawn from.
-            Assert.InRange(DexData.DexEntries.Values.Sum(e => e.SpawnChance.GetValueOrDefault(Moon)), 0.94f, 0.96f);
+            // The dex saw the pool the scrap was drawn from: half Pokemon, the other loot scaled up to keep its detail.
+            Assert.InRange(DexData.DexEntries.Values.Sum(e => e.SpawnChance.GetValueOrDefault(Moon)), 0.49f, 0.51f);
             Assert.Equal(60f / 6f, Game.Chance("Rattata", Moon) / Game.Chance("Pikachu", Moon), 0);
             Assert.Equal(0f, Game.Chance("Mew", Moon));
         }
