@@ -235,7 +235,7 @@ namespace Pokemoons
                     {
                         name    = prop.Name,
                         levelKey = (string)moon["levelKey"],
-                        match   = moon["match"]?.ToObject<string[]>(),
+                        match   = moon["match"]?.ToObject<string[]>() ?? new string[0],
                         share   = (float?)moon["share"] ?? 0f,
                         species = weights.Select(w => w.Name).ToArray(),
                         weights = weights.Select(

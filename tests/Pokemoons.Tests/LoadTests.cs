@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using BepInEx;
 using HarmonyLib;
+using Newtonsoft.Json.Linq;
 using Pokemoons.Example;
 using Xunit;
 
@@ -31,12 +32,39 @@ namespace Pokemoons.Tests
         [Fact]
         public void Load_WithoutTheBundle_LogsItAndPatchesNothing()
         {
-            // The example, run from a copy of this folder without the bundle file.
+            string output = RunExample(folder => File.Delete(Path.Combine(folder, "pokemoons")));
+
+            Assert.Contains("Bundle Not Found", output);
+            Assert.Contains("items spawned", output);
+            Assert.DoesNotContain("(Pokemon", output);
+            Assert.DoesNotContain("Dex: estimated", output);
+        }
+
+        [Fact]
+        public void Load_WithAMoonWithoutMatchTerms_LoadsTheOthers()
+        {
+            string output = RunExample(folder =>
+            {
+                string file = Path.Combine(folder, "PokeMoonsMoonWeights.json");
+                JObject weights = JObject.Parse(File.ReadAllText(file));
+                ((JObject)weights["moons"]["Vow"]).Remove("match");
+                File.WriteAllText(file, weights.ToString());
+            });
+
+            Assert.Contains("Plugin taldarix.pokemoons is loaded!", output);
+            Assert.Contains("no weights for the moon '56 Vow'", output);
+            Assert.DoesNotContain("no weights for the moon '41 Experimentation'", output);
+        }
+
+        // The example, run from a copy of this folder that the test has changed.
+        static string RunExample(Action<string> change)
+        {
             string folder = Directory.CreateTempSubdirectory().FullName;
-            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory).Where(f => Path.GetFileName(f) != "pokemoons"))
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory))
             {
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             }
+            change(folder);
             var start = new ProcessStartInfo("dotnet", "Example.dll")
             {
                 WorkingDirectory = folder,
@@ -49,11 +77,7 @@ namespace Pokemoons.Tests
             string output = example.StandardOutput.ReadToEnd();
             example.WaitForExit();
             Directory.Delete(folder, true);
-
-            Assert.Contains("Bundle Not Found", output);
-            Assert.Contains("items spawned", output);
-            Assert.DoesNotContain("(Pokemon", output);
-            Assert.DoesNotContain("Dex: estimated", output);
+            return output;
         }
     }
 }
