@@ -220,9 +220,9 @@ namespace Pokemoons
             var moons  = new List<MoonEntry>();
             // Moons are an object keyed by moon name. The property name becomes MoonEntry.name,
             // which is also the config section heading.
-            if (root["moons"] is JObject moons_each)
+            if (root["moons"] is JObject moonsByName)
             {
-                foreach (JProperty prop in moons_each.Properties())
+                foreach (JProperty prop in moonsByName.Properties())
                 {
                     if (!(prop.Value is JObject moon))
                     {
