@@ -62,7 +62,7 @@ namespace Pokemoons
         /// another in _itemsByName.
         /// </summary>
         private static readonly HashSet<Item> _pokemonItems = new HashSet<Item>();
-        private static readonly HashSet<string> _reportedMoons = new HashSet<string>();
+        private static readonly HashSet<string> _reportedKeys = new HashSet<string>();
 
         /// <summary>How Pokemon are added to the moons' loot pools.</summary>
         public enum WeightsMode
@@ -596,7 +596,7 @@ namespace Pokemoons
         {
             // HashSet.Add returns false for a key it already holds, so a repeated key logs
             // nothing.
-            if (_reportedMoons.Add(key))
+            if (_reportedKeys.Add(key))
             {
                 Plugin.logger.LogInfo(message);
             }
