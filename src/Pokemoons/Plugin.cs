@@ -78,11 +78,11 @@ namespace Pokemoons
                 // applied.
                 return;
             }
-            PokemonItemLoader load = new PokemonItemLoader(bundle);
+            PokemonItemLoader loader = new PokemonItemLoader(bundle);
 
-            foreach (string i in PokemonList.Gen1PokemonNames)
+            foreach (string name in PokemonList.Gen1PokemonNames)
             {
-                load.LoadPokemon(i);
+                loader.LoadPokemon(name);
             }
 
             // Patches go in last, after config and items are loaded, under the mod GUID as the
